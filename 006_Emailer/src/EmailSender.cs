@@ -4,7 +4,7 @@ using System.Net.Mail;
 
 namespace Emailer
 {
-    public class EmailSender
+    public class EmailSender : IEmailSender
     {
         private System.Net.Mail.SmtpClient _smtpClient { get; set; }
         private string _emailFrom { get; set; }
@@ -47,6 +47,11 @@ namespace Emailer
 
                 _smtpClient.Send(mail);
             }
+        }
+
+        public void SendEmailAsync(string emailTo, string subject, string message)
+        {
+            SendEmail(emailTo, subject, message, null, null, null);
         }
     }
 }

@@ -15,7 +15,7 @@ namespace Tests
     // machine that keeps what it receives in a Maildir.
     public class NightlyRunTests
     {
-        internal static readonly string Stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/"));
+        static readonly string Stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/"));
 
         [Fact]
         public void BacksUpCompressesSyncsAndMailsTheReport()

@@ -33,22 +33,33 @@ namespace Tests
         }
 
         [Fact]
+        public void MailsTheJobLogWhenFreeFileSyncWroteNoLogToday()
+        {
+            string mail;
+            string dir = Run("TCloudDemo", out mail, logFolder: "Otra");
+
+            Assert.Equal("", Body(mail));
+            Assert.Contains("filename=" + Path.GetFileName(Directory.GetFiles(Path.Combine(dir, "Sync"), "log_*.txt").Single()), mail);
+        }
+
+        // Started from another folder, as a scheduled task is.
+        [Fact]
         public void MailsErrorBackupWhenTheDatabaseIsUnknown()
         {
             string mail;
-            string dir = Run("NoExiste", out mail);
+            string dir = Run("NoExiste", out mail, workingFolder: "Otra");
 
             Assert.Empty(Directory.GetFiles(Path.Combine(dir, "Backup")));
             Assert.Equal(File.ReadAllText(Path.Combine(dir, "ErrorBackup.html")), Body(mail));
         }
 
-        static string Run(string database, out string mail)
+        static string Run(string database, out string mail, string logFolder = "LogSync", string workingFolder = "")
         {
             string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(dir);
             foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
                 File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
-            foreach (string folder in new[] { "Backup", "Sync", "LogSync", "Nube" })
+            foreach (string folder in new[] { "Backup", "Sync", "LogSync", "Nube", "Otra" })
                 Directory.CreateDirectory(Path.Combine(dir, folder));
 
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -62,11 +73,14 @@ namespace Tests
             settings["NombreBD"] = database;
             settings["Uri_Sqlcmd"] = Stubs + "sqlcmd";
             settings["Uri_7zip"] = Stubs + "7z";
+            settings["Uri_bkp"] = Path.Combine(dir, "Backup");
+            settings["Uri_Sync"] = Path.Combine(dir, "Sync");
+            settings["Uri_LogSync"] = Path.Combine(dir, logFolder);
             settings["CcCorreo"] = new JArray(" ", "soporte@empresa.example");
             File.WriteAllText(Path.Combine(dir, "prueba.json"), settings.ToString());
 
             using (Process smtp = Start("/usr/bin/python3", "-m aiosmtpd -n -l localhost:" + port + " -c aiosmtpd.handlers.Mailbox mail", dir))
-            using (Process run = Start("xvfb-run", "-a mono TCloudSync.exe prueba.json", dir))
+            using (Process run = Start("xvfb-run", "-a mono " + dir + "/TCloudSync.exe " + dir + "/prueba.json", Path.Combine(dir, workingFolder)))
             {
                 run.StandardOutput.ReadToEnd();
                 run.WaitForExit();

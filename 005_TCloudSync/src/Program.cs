@@ -70,6 +70,9 @@ namespace TCloud_Sync
             {
                 // Instanciamos la Clase donde leermos el JSON
                 Instancia config = Instancia.GetInstance(PathJson);
+                // GetDatos has already printed why the settings could not be read.
+                if (config._datos == null)
+                    return;
 
 
                 Console.WriteLine("========== INICIANDO LECTURA DEL JSON ==========");
@@ -183,12 +186,15 @@ namespace TCloud_Sync
                     #endregion
 
                     #region LOG DE SINTROCIZACION DE FREEFILESYNC
-                    // The email body is the FreeFileSync log text, while the attachment is the
-                    // job's own log at Nombre_Log_Sync.
+                    // The email body is the FreeFileSync log text (empty when it wrote none
+                    // today), while the attachment is the job's own log at Nombre_Log_Sync.
                     string NombreFFS_LOG = LogSync.GetLogToDay(config._datos.Uri_LogSync);
-                    StreamReader L_Sinc = new StreamReader(NombreFFS_LOG);
-                    curso_cuerpo = L_Sinc.ReadToEnd();
-                    L_Sinc.Close();
+                    if (NombreFFS_LOG.Length > 0)
+                    {
+                        StreamReader L_Sinc = new StreamReader(NombreFFS_LOG);
+                        curso_cuerpo = L_Sinc.ReadToEnd();
+                        L_Sinc.Close();
+                    }
                     #endregion
                 }
                 else
@@ -199,9 +205,8 @@ namespace TCloud_Sync
                     Thread.Sleep(2000);
                     Email_Log.Close();
 
-                    // This is a relative path, so it resolves against the current working
-                    // directory, not the application folder in Uri_Sync.
-                    StreamReader ErrorBK = new StreamReader("ErrorBackup.html");
+                    // ErrorBackup.html ships in the application folder in Uri_Sync.
+                    StreamReader ErrorBK = new StreamReader(Path.Combine(Uri_Sync, "ErrorBackup.html"));
                     curso_cuerpo = ErrorBK.ReadToEnd();
                     ErrorBK.Close();
                 }

@@ -5,8 +5,8 @@
 set -e
 [ $# -gt 0 ] && set -- "$(realpath "$1")"
 cd "$(dirname "$0")"
-dotnet build 005_TCloudSync/TCloudSync.csproj
-cd 005_TCloudSync/bin/Debug/net48
+dotnet build TCloudSync/TCloudSync.csproj
+cd TCloudSync/bin/Debug/net48
 /usr/bin/python3 - "${1:-TCloud.json}" <<'PY' | xargs -d '\n' mkdir -p
 import json, re, sys
 d = json.load(open(sys.argv[1], encoding="utf-8-sig"))

@@ -12,7 +12,7 @@ namespace Compresion
             // The archive is named from the log name, e.g. "log_bd1.txt" gives "bd1"; every "log_"
             // and ".txt" in the path is removed.
             string _zip = _export.Replace("log_", "").Replace(".txt", "");
-            string _path_process = @" a -tzip " + Quote(_zip) + " " + Quote(bak_name); //a Agregar tipo archivo comprimido 
+            string _argumentos = @" a -tzip " + Quote(_zip) + " " + Quote(bak_name); //a Agregar tipo archivo comprimido 
 
             try
             {
@@ -24,7 +24,7 @@ namespace Compresion
                     myProcess.StartInfo.UseShellExecute = false;
                     myProcess.StartInfo.RedirectStandardOutput = true;
                     myProcess.StartInfo.FileName = uri_7zip;
-                    myProcess.StartInfo.Arguments = _path_process;
+                    myProcess.StartInfo.Arguments = _argumentos;
                     myProcess.StartInfo.CreateNoWindow = true;
                     myProcess.Start();
                     // Read all output before WaitForExit, or a full output pipe can leave both

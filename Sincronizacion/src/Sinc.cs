@@ -10,7 +10,7 @@ namespace Sincronizacion
 	{
 		public static string GetLogToDay(string directorioLog)
 		{
-			var sensors = "";
+			var archivoLog = "";
 			DirectoryInfo di = new DirectoryInfo(directorioLog);
 			// Keeps only files created on today's local date, newest first; the method returns ""
 			// when none match.
@@ -18,11 +18,11 @@ namespace Sincronizacion
 
 			foreach (var file in files)
 			{
-				sensors = file.FullName;
+				archivoLog = file.FullName;
 				break;
 			}
 
-			return sensors;
+			return archivoLog;
 		}
 	}
 

@@ -22,7 +22,7 @@ namespace TCloud_Sync
             string Nombre_Log_Sync = "undefined";
             string Nombre_Email_Log = "undefined";
             string AsuntoCorreo = "undefined";
-            string curso_cuerpo = "undefined";
+            string CuerpoCorreo = "undefined";
             #endregion
 
             Console.Title = "TCloud - Servicios Demo";
@@ -129,7 +129,7 @@ namespace TCloud_Sync
                     //***********************************************************************************
                     #endregion
 
-                    curso_cuerpo = "";
+                    CuerpoCorreo = "";
                     Console.WriteLine("========== FINALIZADO LA LECTURA DEL JSON ==========");
                     Thread.Sleep(2000);
 
@@ -192,7 +192,7 @@ namespace TCloud_Sync
                     if (NombreFFS_LOG.Length > 0)
                     {
                         StreamReader L_Sinc = new StreamReader(NombreFFS_LOG);
-                        curso_cuerpo = L_Sinc.ReadToEnd();
+                        CuerpoCorreo = L_Sinc.ReadToEnd();
                         L_Sinc.Close();
                     }
                     #endregion
@@ -207,7 +207,7 @@ namespace TCloud_Sync
 
                     // ErrorBackup.html ships in the application folder in Uri_Sync.
                     StreamReader ErrorBK = new StreamReader(Path.Combine(Uri_Sync, "ErrorBackup.html"));
-                    curso_cuerpo = ErrorBK.ReadToEnd();
+                    CuerpoCorreo = ErrorBK.ReadToEnd();
                     ErrorBK.Close();
                 }
 
@@ -231,7 +231,7 @@ namespace TCloud_Sync
                     EmailSender emailSender = new EmailSender(smtp, "notificaciones@correo.example");
 
                     // Enviar el correo electrónico con el log de la Sincronización
-                    emailSender.SendEmail(config._datos.DestinatarioCorreo, AsuntoCorreo, curso_cuerpo, config._datos.CcCorreo, config._datos.BcCorreo, Nombre_Log_Sync);
+                    emailSender.SendEmail(config._datos.DestinatarioCorreo, AsuntoCorreo, CuerpoCorreo, config._datos.CcCorreo, config._datos.BcCorreo, Nombre_Log_Sync);
                     Console.WriteLine("Correo enviado Correctamente\n");
                     Thread.Sleep(2000);
 

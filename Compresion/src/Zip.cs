@@ -8,10 +8,9 @@ namespace Compresion
     {
         public static void Agregar(string uri_7zip, string bak_name, string _bd, string log_name, ref StreamWriter sw )
         {
-            string _export = log_name;
             // The archive is named from the log name, e.g. "log_bd1.txt" gives "bd1"; every "log_"
             // and ".txt" in the path is removed.
-            string _zip = _export.Replace("log_", "").Replace(".txt", "");
+            string _zip = log_name.Replace("log_", "").Replace(".txt", "");
             string _argumentos = @" a -tzip " + Quote(_zip) + " " + Quote(bak_name); //a Agregar tipo archivo comprimido 
 
             try

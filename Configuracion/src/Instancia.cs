@@ -39,13 +39,10 @@ namespace Configuracion
         {
             try
             {
-                string path = @uri_config;
-
-                using (StreamReader reader = File.OpenText(path))
+                using (StreamReader reader = File.OpenText(uri_config))
                 {
                     string strMessage = reader.ReadToEnd();
-                    Datos datos = JsonConvert.DeserializeObject<Datos>(strMessage);
-                    return datos;
+                    return JsonConvert.DeserializeObject<Datos>(strMessage);
                 }
             }
             catch (Exception ex)

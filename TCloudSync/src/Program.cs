@@ -48,7 +48,7 @@ namespace TCloud_Sync
                 // arguments, TCloud.json next to the executable is used.
                 try
                 {
-                    PathJson = System.Convert.ToString(x);
+                    PathJson = x;
                 }
                 catch (Exception e)
                 {
@@ -81,15 +81,13 @@ namespace TCloud_Sync
                 // Asignação variblaes de direcciones y nombres
                     
                     #region Precreación de Nombres y Direcciones de BackUp, Sync, correo y de las Sincronizaciones
-                    string fecha_str = String.Empty;
                     // Both stamps depend on the current culture. Only '/' and ':' are removed, so
                     // a time like "2:05 PM" gives "205 PM", while "14:05" gives "1405". Runs
                     // started in the same minute get the same file names, and the job log at
                     // Nombre_Log_Sync is opened for overwriting.
-                    fecha_str = DateTime.Now.Date.ToShortDateString().Replace("/", "");
+                    string fecha_str = DateTime.Now.Date.ToShortDateString().Replace("/", "");
 
-                    string time_str = String.Empty;
-                    time_str = DateTime.Now.ToShortTimeString().Replace(":", "");
+                    string time_str = DateTime.Now.ToShortTimeString().Replace(":", "");
 
                     // URI y NOMBRE DEL BACKUP
                     Nombre_BackUp = String.Concat(config._datos.Uri_bkp, "\\", config._datos.NombreBD, "_", fecha_str, "_", time_str, ".bak");
